@@ -75,12 +75,14 @@ namespace XnlXcmpDevice
     }
 
     /// <summary>
-    /// Value 2 and value 3 have no named member. Casting them in gives unnamed values.
+    /// Values 2 and 3 are the ENABLED_2 and ENABLED_3 states.
     /// </summary>
     public enum radio_mic_state_t
     {
         RADIO_MIC_CTRL_MIC_STATE_DISABLED = 0,
         RADIO_MIC_CTRL_MIC_STATE_ENABLED,
+        RADIO_MIC_CTRL_MIC_STATE_ENABLED_2,
+        RADIO_MIC_CTRL_MIC_STATE_ENABLED_3,
         RADIO_MIC_CTRL_MIC_STATE_NOISE_SUPPRESSED = 4,
         RADIO_MIC_CTRL_MIC_STATE_ENABLED_SEL = 0x11,
         RADIO_MIC_CTRL_MIC_STATE_UNSUPPORTED = 0xFF
