@@ -264,9 +264,22 @@ namespace XnlXcmpDevice
             }
         }
 
+        // The XCMP message type is the first payload byte, the high byte of the XCMP opcode, still
+        // at the front of the receive buffer while the data message is decoded.
         public static byte xnl_get_xcmp_msg_type()
         {
             byte value = 0;
+            try
+            {
+                lock (xnl_device.xnl_receive_array_glb)
+                {
+                    value = xnl_device.xnl_receive_array_glb.Peek();
+                }
+            }
+            catch (Exception e)
+            {
+                xnl_device.writeLog(e.Message + Environment.NewLine + Environment.NewLine + "Stack Trace:" + Environment.NewLine + e.StackTrace);
+            }
             return value;
         }
 

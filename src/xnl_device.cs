@@ -478,8 +478,11 @@ namespace XnlXcmpDevice
                 // enqueue the message in the received message queue
                 device.received_messages.Enqueue(new Queue<byte>(device.hw_complete_msg));
                 
-                // Exactly hw_message_size bytes are moved. Whatever is left in hw_complete_msg is
-                // then cleared.
+                // Only the frame just finished, the last hw_message_size bytes, is moved. Bytes
+                // skipped or dropped before it are discarded, and hw_complete_msg is then cleared.
+                lock(device.hw_complete_msg)
+                    while (device.hw_complete_msg.Count > device.hw_message_size)
+                        device.hw_complete_msg.Dequeue();
                 for (i = 0; i < device.hw_message_size; i++)
                 {
                     lock(device.hw_complete_msg)
@@ -1000,6 +1003,8 @@ namespace XnlXcmpDevice
             try
             {
                 peer_count = xnl_config.xnl_rx_get_2bytes();
+                // A broadcast carries the whole map, so it replaces the peers of the one before.
+                device.sysmap_info.Clear();
 
                 for (int peer_counter = 0; peer_counter < peer_count; peer_counter++)
                 {
@@ -1007,8 +1012,6 @@ namespace XnlXcmpDevice
                     sysmap_inst.logical_identifier = xnl_config.xnl_rx_get_2bytes();
                     sysmap_inst.xnl_address = xnl_config.xnl_rx_get_2bytes();
                     sysmap_inst.authentication_level = xnl_config.xnl_rx_read_1byte();
-                    // Entries are appended, so the list grows with every broadcast until xnl_init
-                    // replaces it.
                     device.sysmap_info.Add(sysmap_inst);
                 }
             }
