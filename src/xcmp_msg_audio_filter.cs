@@ -181,8 +181,9 @@ namespace XnlXcmpDevice
                     else
                         ret = success_failure_t.FAILURE;
                 }
-                // This runs on every path, including the failure paths.
-                xcmp_config.received_xcmp_audio_filter_reply(audio_filt_rep);
+                // Only a reply that parsed reaches the callback.
+                if (ret == success_failure_t.SUCCESS)
+                    xcmp_config.received_xcmp_audio_filter_reply(audio_filt_rep);
 
             }
             catch (Exception e)
@@ -227,7 +228,7 @@ namespace XnlXcmpDevice
         /// argument. AUDIO_FILTER_FUNC_GET and AUDIO_FILTER_TYPE_DINC are the expected function and
         /// filter_type values.
         /// </summary>
-        private success_failure_t xcmp_msg_tx_audio_filter_request(ushort xnl_devid, byte function, byte filter_type)
+        public success_failure_t xcmp_msg_tx_audio_filter_request(ushort xnl_devid, byte function, byte filter_type)
         {
             success_failure_t ret = success_failure_t.FAILURE;
 

@@ -18,7 +18,7 @@ namespace XnlXcmpDevice
         /// Sends a location broadcast whose declared length is 5 plus the number of payload bytes
         /// copied, at most 4.
         /// </summary>
-        private success_failure_t xcmp_msg_tx_location_info_broadcast(byte id, byte response_type, byte resp_payload_type,
+        public success_failure_t xcmp_msg_tx_location_info_broadcast(byte id, byte response_type, byte resp_payload_type,
                                                                 byte[] payload, byte payload_size)
         {
             success_failure_t status = success_failure_t.FAILURE;

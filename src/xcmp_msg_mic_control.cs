@@ -115,8 +115,8 @@ namespace XnlXcmpDevice
         }
         public static multi_mic_selector_t get_mic_selector_bitfield(byte data)
         {
-            // The selector is not shifted down: a data byte of 0x25 gives 0x20, not 2.
-            return (multi_mic_selector_t)(data & MULTI_MIC_SELECTOR_BITFIELD_MASK); ;
+            // The selector is the high nibble's value: a data byte of 0x25 gives 2.
+            return (multi_mic_selector_t)((data & MULTI_MIC_SELECTOR_BITFIELD_MASK) >> 4); ;
         }
 
         /// <summary>

@@ -115,7 +115,7 @@ namespace XnlXcmpDevice
         /// Sends a physical input event, always with the control head as source and the button
         /// minimum as the lower state bound; the caller supplies the maximum.
         /// </summary>
-        private success_failure_t xcmp_msg_tx_physical_user_input_broadcast( ushort puInputID, button_types_t type, byte puInputState,byte state_max)
+        public success_failure_t xcmp_msg_tx_physical_user_input_broadcast( ushort puInputID, button_types_t type, byte puInputState,byte state_max)
         {
             success_failure_t status = success_failure_t.FAILURE;
             try

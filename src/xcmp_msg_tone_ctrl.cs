@@ -206,7 +206,7 @@ namespace XnlXcmpDevice
         /// Starts with the 6-byte header length and adds one byte per copied spec, so 6 bytes go
         /// out without specs and 14 with them.
         /// </summary>
-        private success_failure_t xcmp_msg_tx_tone_cntlr_request(Byte toneControl, UInt16 tone_id, Byte tone_vol_ctrl, Byte[] tone_spec)
+        public success_failure_t xcmp_msg_tx_tone_cntlr_request(Byte toneControl, UInt16 tone_id, Byte tone_vol_ctrl, Byte[] tone_spec)
         {
             success_failure_t ret_val = success_failure_t.FAILURE;
 

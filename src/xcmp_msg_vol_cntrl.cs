@@ -326,7 +326,7 @@ namespace XnlXcmpDevice
 
         /// <summary>
         /// Reads the result once the frame is at least 3 bytes, attenuator and function from 6
-        /// bytes, and volume data only when the payload is 7 bytes or less.
+        /// bytes, and volume data when the payload is 7 bytes or more.
         /// </summary>
         public static success_failure_t xcmp_msg_rx_volume_control_reply(UInt16 xcmp_payload)
         {
@@ -345,10 +345,9 @@ namespace XnlXcmpDevice
                         reply.attenuator_no = xcmp_config.xcmp_get_2bytes();
                         reply.function = xcmp_config.xcmp_get_1byte();
 
-                        // This is an upper bound, so a frame longer than 7 bytes leaves
-                        // volume_data at 0; the raw payload size is passed on so the handler can
-                        // tell which fields are present.
-                        if (xcmp_payload <= xcmp_msg_vol_cntrl.INCLUDE_VOLUME_DATA_SIZE)
+                        // The raw payload size is passed on so the handler can tell which fields
+                        // are present.
+                        if (xcmp_payload >= xcmp_msg_vol_cntrl.INCLUDE_VOLUME_DATA_SIZE)
                         {
                             reply.volume_data = xcmp_config.xcmp_get_1byte();
                         }
