@@ -8,6 +8,23 @@ namespace XnlXcmpDevice.Tests
     public class receive_tests
     {
         [Fact]
+        public void a_frame_split_across_chunks_and_frames_sharing_a_chunk_are_decoded()
+        {
+            using (radio r = new radio())
+            {
+                byte[] status = radio.master_status();
+                r.feed(status.Take(1).ToArray());
+                r.feed(status.Skip(1).Take(10).ToArray());
+                r.feed(status.Skip(11).ToArray());
+                Assert.Equal(new ushort[] { 0x0004 }, r.take_tx().Select(radio.opcode));
+
+                r.feed(radio.key_reply().Concat(radio.conn_reply(0, xnl_device.XNL_CONN_SUCCESS)).ToArray());
+                Assert.Equal(new ushort[] { 0x0006 }, r.take_tx().Select(radio.opcode));
+                Assert.Equal(xnl_states_t.XCMP_OVER_XNL_MESSAGING, xnl_device.device.state);
+            }
+        }
+
+        [Fact]
         public void bytes_outside_a_frame_do_not_reach_the_next_frame()
         {
             using (radio r = new radio())
