@@ -975,7 +975,7 @@ namespace XnlXcmpDevice
 
                         save_sysmap_info();
                         payload_counter = (ushort)(payload_counter + payload_size);
-                        returnvalue = xnl_return_value_t.XNL_SUCCESS;
+                        returnvalue = xnl_return_value_t.XNL_UNUSUAL_REQ;
                         break;
                 }
 

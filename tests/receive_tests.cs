@@ -47,7 +47,16 @@ namespace XnlXcmpDevice.Tests
         {
             using (radio r = new radio())
             {
-                r.join(false);
+                // During the join a 0009 is stored and the handshake goes on as before.
+                r.feed(radio.master_status());
+                r.take_tx();
+                r.feed(radio.frame(0x0009, 0, 0, 0, radio.MASTER, 0, 0, 1, 0x00, 0x10, 0x00, 0x06, 0));
+                Assert.Empty(r.take_tx());
+                Assert.Single(xnl_device.device.sysmap_info);
+                r.feed(radio.key_reply());
+                Assert.Equal(radio.ENCRYPTED_SEED, radio.payload(r.take_tx().Single()).Skip(4));
+                r.feed(radio.conn_reply(xnl_device.XNL_FLAGS_ACK_NOT_REQUIRED, xnl_device.XNL_CONN_SUCCESS));
+
                 byte[] peers = { 0, 2, 0x00, 0x10, 0x00, 0x06, 0, 0x00, 0x11, 0x00, 0x03, 1 };
                 r.feed(radio.frame(0x0009, 0, 0, 0, radio.MASTER, 0, peers));
                 r.feed(radio.frame(0x0009, 0, 0, 0, radio.MASTER, 0, peers));
