@@ -101,20 +101,16 @@ namespace XnlXcmpDevice
             // leaving a partly queued message behind.
             try
             {
-                for (int i = 0; i < xnl_msg_size; i++)
+                // One lock is held for the header and its payload, so no other writer's bytes can
+                // come between them.
+                lock (xnl_device.xnl_transmit_array_glb)
                 {
-                    // The lock is taken per byte, so another writer can interleave bytes between
-                    // this header and its payload.
-                    lock (xnl_device.xnl_transmit_array_glb)
+                    for (int i = 0; i < xnl_msg_size; i++)
                     {
                         xnl_device.xnl_transmit_array_glb.Enqueue(xnl_msg_ptr[i]);
                     }
-                }
 
-                for (int i = 0; i < payload_size; i++)
-                {
-
-                    lock (xnl_device.xnl_transmit_array_glb)
+                    for (int i = 0; i < payload_size; i++)
                     {
                         xnl_device.xnl_transmit_array_glb.Enqueue(payload_ptr[i]);
                     }
@@ -134,18 +130,23 @@ namespace XnlXcmpDevice
         {
             try
             {
-                lock (hw_device.hw_tx_buffer)
+                // The source stays locked from the copy to the clear, as xnl_tx_buffer locks it,
+                // so a message queued meanwhile is neither sent twice nor cleared unsent.
+                lock (data_tx_ptr)
                 {
-                    // A copy is stored so that clearing or refilling the source afterwards does
-                    // not change what is sent.
-                    hw_device.hw_tx_buffer.Add(new Queue<byte>(data_tx_ptr));
-                }
+                    lock (hw_device.hw_tx_buffer)
+                    {
+                        // A copy is stored so that clearing or refilling the source afterwards does
+                        // not change what is sent.
+                        hw_device.hw_tx_buffer.Add(new Queue<byte>(data_tx_ptr));
+                    }
 
-                // The retry buffer is left intact so that an unacknowledged message can be sent
-                // again from it.
-                if (data_tx_ptr != hw_device.retry_buffer_ptr)
-                {
-                    data_tx_ptr.Clear();
+                    // The retry buffer is left intact so that an unacknowledged message can be sent
+                    // again from it.
+                    if (data_tx_ptr != hw_device.retry_buffer_ptr)
+                    {
+                        data_tx_ptr.Clear();
+                    }
                 }
 
                 return success_failure_t.SUCCESS;

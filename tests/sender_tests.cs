@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Xunit;
 using XnlXcmpDevice;
 
@@ -62,6 +63,32 @@ namespace XnlXcmpDevice.Tests
                 Assert.Equal(success_failure_t.SUCCESS, xcmp_msg_ver_info.xcmp_msg_tx_version_info_request(0));
                 Assert.Equal(success_failure_t.FAILURE, xcmp_msg_radio_status.xcmp_msg_radio_status_request(0));
                 Assert.Single(r.take_tx());
+            }
+        }
+
+        [Fact]
+        public void messages_sent_from_two_threads_at_once_stay_whole()
+        {
+            using (radio r = new radio())
+            {
+                r.join(false);
+                // The application sends requests while the parser's thread sends acks.
+                Thread app = new Thread(() => { for (int i = 0; i < 20000; i++) xcmp_msg_radio_status.xcmp_msg_radio_status_request(7); });
+                app.Start();
+                for (int i = 0; i < 20000; i++) xnl_msg_data_msg_ack.xnl_tx_data_msg_ack();
+                app.Join();
+
+                byte[] stream = r.take_tx().SelectMany(f => f).ToArray();
+                int requests = 0, acks = 0;
+                for (int at = 0; at < stream.Length; at += 12 + stream[at + 11])
+                {
+                    byte[] f = stream.Skip(at).Take(12 + stream[at + 11]).ToArray();
+                    if (radio.opcode(f) == 0x000B && radio.payload(f).SequenceEqual(new byte[] { 0x00, 0x0E, 7 })) requests++;
+                    else if (radio.opcode(f) == 0x000C && f.Length == 12) acks++;
+                    else Assert.Fail("mixed frame at byte " + at);
+                }
+                Assert.Equal(20000, requests);
+                Assert.Equal(20000, acks);
             }
         }
     }
