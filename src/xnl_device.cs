@@ -423,6 +423,12 @@ namespace XnlXcmpDevice
                                 else
                                 {
                                     writeLog(MethodBase.GetCurrentMethod().Name + ": Error happened while copying data");
+                                    // The oversized frame is dropped, as a rejected frame start is,
+                                    // and the next byte is tested as a new high opcode byte.
+                                    xnl_config.xnl_cancel_timer(xnl_config.XNL_MSG_PARSE_COMPLETE_TIMER);
+                                    device.hw_state = device_state_t.WAITING_FOR_XNL_OPCODE_HI;
+                                    device.payload_counter = 0;
+                                    device.hw_message_size = 0;
                                 }
                             }
                             break;
