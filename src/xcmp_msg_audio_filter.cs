@@ -189,6 +189,7 @@ namespace XnlXcmpDevice
             catch (Exception e)
             {
                 xnl_device.writeLog(e.Message + Environment.NewLine + Environment.NewLine + "Stack Trace:" + Environment.NewLine + e.StackTrace);
+                ret = success_failure_t.FAILURE;
             }
 
 			return ret;
@@ -218,6 +219,7 @@ namespace XnlXcmpDevice
             catch (Exception e)
             {
                 xnl_device.writeLog(e.Message + Environment.NewLine + Environment.NewLine + "Stack Trace:" + Environment.NewLine + e.StackTrace);
+                ret = success_failure_t.FAILURE;
             }
 
 			return ret;

@@ -141,6 +141,7 @@ namespace XnlXcmpDevice
             catch (Exception e)
             {
                 xnl_device.writeLog(e.Message + Environment.NewLine + Environment.NewLine + "Stack Trace:" + Environment.NewLine + e.StackTrace);
+                status = success_failure_t.FAILURE;
             }
             return status;
         }

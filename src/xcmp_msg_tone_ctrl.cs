@@ -274,6 +274,7 @@ namespace XnlXcmpDevice
             catch (Exception e)
             {
                 xnl_device.writeLog(e.Message + Environment.NewLine + Environment.NewLine + "Stack Trace:" + Environment.NewLine + e.StackTrace);
+                ret_val = success_failure_t.FAILURE;
             }
 
             return ret_val;
@@ -329,6 +330,7 @@ namespace XnlXcmpDevice
             catch (Exception e)
             {
                 xnl_device.writeLog(e.Message + Environment.NewLine + Environment.NewLine + "Stack Trace:" + Environment.NewLine + e.StackTrace);
+                ret_val = success_failure_t.FAILURE;
             }
 
             return ret_val;

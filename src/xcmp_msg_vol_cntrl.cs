@@ -363,6 +363,7 @@ namespace XnlXcmpDevice
             catch (Exception e)
             {
                 xnl_device.writeLog(e.Message + Environment.NewLine + Environment.NewLine + "Stack Trace:" + Environment.NewLine + e.StackTrace);
+                ret_val = success_failure_t.FAILURE;
             }
 
             return ret_val;
@@ -398,6 +399,7 @@ namespace XnlXcmpDevice
             catch (Exception e)
             {
                 xnl_device.writeLog(e.Message + Environment.NewLine + Environment.NewLine + "Stack Trace:" + Environment.NewLine + e.StackTrace);
+                ret_val = success_failure_t.FAILURE;
             }
 
             return ret_val;
