@@ -38,10 +38,11 @@ namespace XnlXcmpDevice
         public ushort hw_payload_counter;
 
         /// <summary>
-        /// Stores received message size. Max received message supported is 5. 
+        /// Stores received message size, one entry for each frame that the byte counter of a chunk
+        /// can count, so a chunk of more than MAX_EXPECTED_NUMBER_OF_MESSAGES frames is only logged.
         /// The first element holds the combined message size
         /// </summary>
-        public ushort[] received_message_size = new ushort[5];
+        public ushort[] received_message_size = new ushort[byte.MaxValue + 1];
 
         /// <summary>
         /// Holds upto 5 bytes, used by hardware RX pointer

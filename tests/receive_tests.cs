@@ -21,6 +21,10 @@ namespace XnlXcmpDevice.Tests
                 r.feed(radio.key_reply().Concat(radio.conn_reply(0, xnl_device.XNL_CONN_SUCCESS)).ToArray());
                 Assert.Equal(new ushort[] { 0x0006 }, r.take_tx().Select(radio.opcode));
                 Assert.Equal(xnl_states_t.XCMP_OVER_XNL_MESSAGING, xnl_device.device.state);
+
+                // Six data frames in one chunk: each is acknowledged.
+                r.feed(Enumerable.Range(0, 6).SelectMany(i => radio.data((byte)i, (ushort)(0x0101 + i), 0x80, 0x0E, 0)).ToArray());
+                Assert.Equal(Enumerable.Repeat((ushort)0x000C, 6), r.take_tx().Select(radio.opcode));
             }
         }
 
